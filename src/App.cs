@@ -1,6 +1,5 @@
 namespace SelteDex
 {
-    [Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("App.xaml")]
         public partial class App: Microsoft.Maui.Controls.Application
     {
         /// <summary>

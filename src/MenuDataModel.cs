@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.ApplicationModel;
 using Telerik.Maui.Controls.Compatibility;
 
 namespace SelteDex

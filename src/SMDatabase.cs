@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SQLite;
 using SelteDex;
-using SMdb;
+using static SelteDex.SMdb;
 using Microsoft.Maui.Controls;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using Microsoft.Maui.Controls.PlatformConfiguration;

@@ -2,7 +2,7 @@ using Microsoft.Maui.Networking;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
-using SMdb;
+using static SelteDex.SMdb;
 using SelteDex.Utilities;
 using System.Net;
 

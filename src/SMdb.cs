@@ -1,8 +1,3 @@
-using Android.Graphics;
-using Android.Hardware.Display;
-using Android.Nfc;
-using Android.Net.Wifi;
-using Java.Net;
 using SQLite;
 
 namespace SelteDex

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SelteDex.Utilities;
 using SelteDex.Pages;
-using SMdb;
+using static SelteDex.SMdb;
 using Microsoft.Maui.Devices;
 using Telerik.Maui.Controls;
 

@@ -1,9 +1,6 @@
 using Camera.MAUI;
-using CommunityToolkit.Maui.Behaviors;
-using CommunityToolkit.Maui.Extensions;
 using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Platform;
-using CommunityToolkit.Maui.Views;
 using Newtonsoft.Json;
 using RestSharp;
 using SelteDex.Utilities;
@@ -11,7 +8,6 @@ using Telerik.Maui.Controls.Compatibility;
 using Telerik.Maui.Controls;
 using Telerik.Maui.Controls.NavigationView;
 using Layout = Microsoft.Maui.Controls.Layout;
-using CommunityToolkit.Maui.Alerts;
 
 namespace SelteDex.Pages;
 

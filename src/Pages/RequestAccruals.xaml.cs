@@ -1,16 +1,12 @@
 using System.Collections.Immutable;
 using Camera.MAUI;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
 using MauiIcons.Material;
 using MauiIcons.Core;
-using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Graphics.Text;
 using Microsoft.Maui.Graphics.Platform;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Font = Microsoft.Maui.Font;
-using FontAttributes = Microsoft.Maui.FontAttributes;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Devices;

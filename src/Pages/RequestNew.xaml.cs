@@ -10,6 +10,7 @@ using Microsoft.Maui.Controls;
 
 
 using Newtonsoft.Json;
+using RestSharp;
 
 namespace SelteDex.Pages;
 

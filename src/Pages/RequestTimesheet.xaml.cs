@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
-using SMdb;
+using static SelteDex.SMdb;
 using System.Security.Cryptography.X509Certificates;
 using Telerik.Maui.Controls.Compatibility.DataControls.ListView;
 using Telerik.Maui.Controls.Compatibility.DataControls;

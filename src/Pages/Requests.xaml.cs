@@ -1,12 +1,7 @@
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using Microsoft.VisualBasic;
 using MauiIcons.Material;
 using Newtonsoft.Json;
 using RestSharp;
-using SelteDex.API.AppCode;
-using SelteDex.Classes.Tables;
-using SelteDex.Classes.Views;
 using SelteDex.Utilities;
 using Telerik.Maui.Controls.DataGrid;
 

@@ -2,7 +2,6 @@ using Telerik.Maui.Controls.Scheduler;
 using Microsoft.Maui.Layouts;
 using Telerik.Maui.Controls.Scheduler.Commands;
 using Newtonsoft.Json;
-using CommunityToolkit.Maui.Core.Extensions;
 using System.Security.Cryptography.X509Certificates;
 using RestSharp;
 using SelteDex.Utilities;

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using Camera.MAUI.ZXingHelper;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 

@@ -8,21 +8,15 @@ using RestSharp;
 
 using SelteDex.Utilities;
 using Telerik.Maui.Controls.Compatibility.DataControls;
-using MauiIntentFlags = Android.Content.ActivityFlags;
-using MauiIntent = Android.Content.Intent;
 using Microsoft.Maui.Controls.Xaml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Microsoft.Maui.Platform;
 using SelteDex.Models;
 using System.Diagnostics.CodeAnalysis;
-using Android.Telephony;
 using Telerik.Maui.Controls.Compatibility.DataControls.ListView;
 using Microsoft.Maui.Networking;
-using static Android.Graphics.Paint;
-using static Android.Provider.CallLog;
-using static Android.Provider.ContactsContract;
-using SMdb;
+using static SelteDex.SMdb;
 
 namespace SelteDex.Pages
 {

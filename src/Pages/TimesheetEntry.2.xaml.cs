@@ -1,5 +1,3 @@
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Networking;
 using Newtonsoft.Json;
@@ -253,6 +251,141 @@ public partial class TimesheetEntry : ContentPage
         catch (Exception ex)
         {
             DisplayAlert("OnPickOrg2Selected Error", ex.Message, "OK");
+        }
+    }
+
+    /// <summary>
+    /// Third level of the cascade. It resets level 4 and reloads it for the chosen level-1,
+    /// level-2 and level-3 orgs.
+    /// </summary>
+    private void OnPickOrg3Selected(object sender, EventArgs args)
+    {
+        try
+        {
+            CodeDetails current_org = (CodeDetails)pickOrg3.SelectedItem;
+            if (current_org != null && current_org.id >= 0)
+            {
+                iOrg3ID = current_org.id; // update ID value
+                // reset the dependent org control
+                pickOrg4.ItemsSource = null;
+                pickOrg4.Placeholder = "Select a " + lblOrg4.Text;
+                pickOrg4.IsEnabled = true;
+                iOrg4ID = 0;
+
+                List<CodeDetails> suborgs = new List<CodeDetails>();
+                if (Connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+                {
+                    var request = new RestRequest(SMURL + "/getsuborgs/{level}/{org0}/{org1}/{org2}/{org3}");
+                    request.RequestFormat = DataFormat.Json;
+                    request.AddUrlSegment("level", 2);
+                    request.AddUrlSegment("org0", iOrg1ID);
+                    request.AddUrlSegment("org1", iOrg2ID);
+                    request.AddUrlSegment("org2", iOrg3ID);
+                    request.AddUrlSegment("org3", -1);
+                    var response = _swmClient.ExecuteAsync(request).GetAwaiter().GetResult();
+                    if (response.IsSuccessful)
+                    {
+                        SubOrgList result = JsonConvert.DeserializeObject<SubOrgList>(response.Content);
+                        suborgs = JsonConvert.DeserializeObject<IEnumerable<CodeDetails>>(result.getsuborgsResult).ToList();
+                        pllOrg4 = suborgs;
+                    }
+                }
+                else if (Convert.ToBoolean(SMOFFLINEMODEENABLED))
+                {
+                    suborgs = App.Database.GetSubOrgList((int)2, iOrg1ID, iOrg2ID, iOrg3ID, 0);
+                    pllOrg4 = suborgs;
+                }
+                else
+                {
+                    DisplayAlert("Sonic Mobile", "No Reponse from Server, please check your network connection and try again.", "OK");
+                }
+                if (pllOrg4.Count > 0)
+                {
+                    pickOrg4.ItemsSource = pllOrg4;
+                    pickOrg4.DisplayMemberPath = "code";
+                    pickOrg4.SelectedItem = pllOrg4[0]; // default to first item returned
+                }
+                // show user picker control for more then 1 item returned, but don't toggle on when loading form data.
+                if (pllOrg4.Count > 1)
+                {
+                    if (iFormMode == 0)
+                    {
+                        pickOrg4.ToggleCommand.Execute(null);
+                    }
+                }
+                else if (pllOrg4.Count == 0) // no items found, lock control
+                {
+                    pickOrg4.Placeholder = "Nothing to pick.";
+                    pickOrg4.IsEnabled = false;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            DisplayAlert("OnPickOrg3Selected Error", ex.Message, "OK");
+        }
+    }
+
+    /// <summary>
+    /// Preselects the signed-in user's own org path for a new entry. Each level is found by its
+    /// code, and picking it lets the cascade load the next list. Where the user's org can't be
+    /// had (no stored user or org), the pickers stay at None.
+    /// </summary>
+    private void LoadUserOrg()
+    {
+        try
+        {
+            UserOrg uo = App.Database.GetUserOrg(iUserID);
+            if (uo.iOrg0 != 0)
+                pickOrg1.SelectedItem = pllOrg1[SetOrgPicker(1, uo.sOrg0)];
+            if (uo.iOrg1 != 0 && pllOrg2 != null)
+                pickOrg2.SelectedItem = pllOrg2[SetOrgPicker(2, uo.sOrg1)];
+            if (uo.iOrg2 != 0 && pllOrg3 != null)
+                pickOrg3.SelectedItem = pllOrg3[SetOrgPicker(3, uo.sOrg2)];
+            if (uo.iOrg3 != 0 && pllOrg4 != null)
+                pickOrg4.SelectedItem = pllOrg4[SetOrgPicker(4, uo.sOrg3)];
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Shows or hides the inputs and Submit together. lblDate stays, as it carries the message
+    /// when there is no data source.
+    /// </summary>
+    private void ControlsVisable(bool bVisable)
+    {
+        foreach (View v in new View[] { dpEffectiveDate, lblStart, tpLocalStart, lblFinish, tpLocalFinish, lblHours, txtHours, lblRate, pickRate,
+                                        lblOrg1, pickOrg1, lblOrg2, pickOrg2, lblOrg3, pickOrg3, lblOrg4, pickOrg4, lblResource, pickResource,
+                                        lblQuantity, txtQuantity, lblScrap, txtScrap, lblLocation, pickLocation, lblDescription, txtDescription,
+                                        lblNote, txtNote, btnSubmit })
+        {
+            v.IsVisible = bVisable;
+        }
+    }
+
+    /// <summary>
+    /// The read-only view: the inputs can't be changed and Submit is not offered.
+    /// </summary>
+    private void ControlsReadOnly(bool bReadOnly)
+    {
+        foreach (View v in new View[] { dpEffectiveDate, tpLocalStart, tpLocalFinish, txtHours, pickRate, pickOrg1, pickOrg2, pickOrg3, pickOrg4,
+                                        pickResource, txtQuantity, txtScrap, pickLocation, txtDescription, txtNote })
+        {
+            v.IsEnabled = !bReadOnly;
+        }
+        btnSubmit.IsVisible = !bReadOnly;
+    }
+
+    /// <summary>
+    /// Keeps the description within the 250 characters that Submit cuts it to.
+    /// </summary>
+    private void OnDescriptionTextChanged(object sender, TextChangedEventArgs e)
+    {
+        if (e.NewTextValue != null && e.NewTextValue.Length > 250)
+        {
+            txtDescription.Text = e.NewTextValue.Substring(0, 250);
         }
     }
 

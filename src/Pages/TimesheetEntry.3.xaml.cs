@@ -162,7 +162,7 @@ namespace SelteDex.Pages
         /// Labels are right-aligned at width 100 with 5 of right padding, so each caption sits
         /// against its input.
         /// </summary>
-        private static Label CreateFieldLabel(string text)
+        protected static Label CreateFieldLabel(string text)
         {
             return new Label
             {
@@ -175,7 +175,7 @@ namespace SelteDex.Pages
             };
         }
 
-        private static HorizontalStackLayout CreateRow(View label, View input)
+        protected static HorizontalStackLayout CreateRow(View label, View input)
         {
             // The label keeps its fixed 100 width and the input sits right after it, so every
             // row's inputs line up at the same offset.

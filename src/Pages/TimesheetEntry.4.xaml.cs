@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using SelteDex.DataTasks;
 using System.Data.Common;
 using System.Net.Http;
 using System.Net.Http.Json;

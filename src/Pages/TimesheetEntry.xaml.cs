@@ -111,6 +111,14 @@ public partial class TimesheetEntry : ContentPage
 	    }
 
 	    public long iFormMode { get; set; }
+
+	    /// <summary>
+	    /// Time Entry sends no project; ProjectEntry fills the chosen project here.
+	    /// </summary>
+	    protected virtual void SetProject(TimeEntryRow eRow)
+	    {
+	    }
+
 	    public TimesheetEntry(TimeEntryRow teRow, bool bReadOnly)
 	    {
 		try
@@ -198,8 +206,8 @@ public partial class TimesheetEntry : ContentPage
 		        pickOrg3.SelectionChanged += OnPickOrg3Selected; 
 		    }
 		   
-		    // iFormMode is held at 1 while LoadEntry or LoadUserOrg fill the controls. It is then
-		    // reset to 0 below, so once construction finishes the form is always in mode 0.
+		    // iFormMode is held at 1 while LoadEntry or LoadUserOrg fill the controls. A new entry
+		    // then goes back to mode 0; a loaded entry stays in mode 1, so Submit updates it.
 		    if (teRow.eID != 0) // true for Modify or Read Only
 		    {
 		        // This is a modification or Read Only
@@ -211,8 +219,8 @@ public partial class TimesheetEntry : ContentPage
 		    {
 		        iFormMode = 1;
 		        LoadUserOrg();
+		        iFormMode = 0;
 		    }
-		    iFormMode = 0;
 
 		    if (bReadOnly == true)
 		    {
@@ -455,6 +463,7 @@ public partial class TimesheetEntry : ContentPage
 		    eRow.eProject0 = eProject0;
 		    eRow.eProject1 = eProject1;
 		    eRow.eProject2 = eProject2;
+		    SetProject(eRow);
 		    eRow.eRate = eRate;
 		    eRow.eResource = eResource;
 		    if (txtScrap.Text == "")
