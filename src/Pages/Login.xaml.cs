@@ -178,6 +178,13 @@ namespace SelteDex.Pages
                 // wsSession or wsUserOrg, so both stay 0 and are stored as 0 in Global.
                 if (wsUserID > 0)
                 {
+                    // Set before the sync, which downloads the schedule of Global.Instance.iUserID.
+                    Global.Instance.iUserID = wsUserID;
+                    Global.Instance.sUserCode = wsUserCode;
+                    Global.Instance.sUserName = wsUserName;
+                    Global.Instance.iSessionID = wsSession;
+                    Global.Instance.iUserOrg = wsUserOrg;
+
                     SMSync smSync = new SMSync();
                     // A failed sync is reported but does not block sign-in. The user still reaches
                     // the menu after dismissing the alert.
@@ -187,12 +194,6 @@ namespace SelteDex.Pages
                         IsBusy = false;
                         await DisplayAlert("Sync Un-successful", $"Some features may not work correctly while disconnected from the network.", "OK");
                     }
-
-                    Global.Instance.iUserID = wsUserID;
-                    Global.Instance.sUserCode = wsUserCode;
-                    Global.Instance.sUserName = wsUserName;
-                    Global.Instance.iSessionID = wsSession;
-                    Global.Instance.iUserOrg = wsUserOrg;
 
                     IsBusy = false;
 

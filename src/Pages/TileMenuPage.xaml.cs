@@ -136,9 +136,10 @@ namespace SelteDex.Pages
         }
 
         /// <summary>
-        /// Fetches the layout named "SonicWebMobile" and turns it into tiles and global settings.
-        /// Without internet access or on an unsuccessful response, formll keeps its previous
-        /// contents, which is an empty list for a new page, and only the Logout tile is shown.
+        /// Fetches the layout named "SonicWebMobile" and turns it into tiles and global settings;
+        /// offline with offline mode on, the stored layout is used. Without either, or on an
+        /// unsuccessful response, formll keeps its previous contents, which is an empty list for a
+        /// new page, and only the Logout tile is shown.
         /// </summary>
         private void LayoutForm()
         {
@@ -172,9 +173,9 @@ namespace SelteDex.Pages
                         formll = results;
                     }
                 }
-                else
+                else if (Convert.ToBoolean(Utilities.SMServices.SMOFFLINEMODEENABLED))
                 {
-                    Convert.ToBoolean(Utilities.SMServices.SMOFFLINEMODEENABLED);
+                    formll = App.Database.LookupLayout("SonicWebMobile");
                 }
 
                 MenuItems = new ObservableCollection<MenuDataModel>();
