@@ -10,7 +10,8 @@ namespace SelteDex
 {
     public class SMSync
     {
-        protected RestClient _swmClient;
+        // The upload methods use this client when no download has run on this instance.
+        protected RestClient _swmClient = new RestClient(new RestClientOptions { Timeout = TimeSpan.FromSeconds(30) });
 
         // reusable date format
         JsonSerializerSettings microsoftDateFormatSettings = new JsonSerializerSettings
@@ -49,8 +50,7 @@ namespace SelteDex
                 {
                     Timeout = TimeSpan.FromSeconds(30)
                 };
-                // A new client with a 30 second timeout replaces the field on every call; the
-                // upload methods reuse this field, so they need this method to have run first.
+                // A new client with a 30 second timeout replaces the field on every call.
                 _swmClient = new RestClient(options);
 
                 var networkAccess = Connectivity.NetworkAccess;
@@ -584,6 +584,7 @@ namespace SelteDex
                         var result = JsonConvert.SerializeObject(Convert.ToDateTime(punch.clocktime), microsoftDateFormatSettings);
                         clockPunch.clocktime = result;
                         clockPunch.sessionid = Global.Instance.iSessionID;
+                        clockPunch.eOrg = punch.clockOrg;
 
                         idError = new ReturnIDError();
 
