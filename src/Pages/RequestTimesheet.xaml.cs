@@ -39,7 +39,7 @@ public partial class RequestTimesheet : ContentPage
         set { ple = value; }
     }
 
-    bool bRefresh;
+    bool bRefresh, bLoading;
 
     /// <summary>
     /// Rows bound to the list, one per entry plus a final total row.
@@ -74,6 +74,10 @@ public partial class RequestTimesheet : ContentPage
             this.bRefreshEntries = false;
 
             this.LoadEntries();
+            // The XAML binds Command to the method LoadEntries with no BindingContext, so a pull
+            // left the spinner on and loaded nothing. A pull now reloads; a load that sets
+            // IsRefreshing itself (bLoading) does not start a second one.
+            this.refreshView.Command = new Command(() => { if (!bLoading) LoadEntries(); });
         }
         catch (Exception ex)
         {
@@ -113,6 +117,7 @@ public partial class RequestTimesheet : ContentPage
             tsTotalHours = 0.0M;
             // IsRefreshing is cleared only at the end of the method, after both success and a
             // caught error.
+            bLoading = true;
             this.refreshView.IsRefreshing = true;
             this.IsBusy = false;
 
@@ -241,6 +246,7 @@ public partial class RequestTimesheet : ContentPage
             await DisplayAlert("LoadEntries", exp.Message, "OK");
         }
 
+        bLoading = false;
         refreshView.IsRefreshing = false;
     }
 
