@@ -454,8 +454,7 @@ public partial class RequestTimesheet : ContentPage
                 }
                 else
                 {
-                    // This copy leaves out eOrg3 and sOrg3, which the copy into teRow above
-                    // includes.
+                    // The copy carries eOrg3 and sOrg3 too, as the copy into teRow above does.
                     TimeEntryRow teProject = new TimeEntryRow
                     {
                         eDescription = teRow.eDescription,
@@ -487,7 +486,9 @@ public partial class RequestTimesheet : ContentPage
                         sProject2 = teRow.sProject2, 
                         sRate = teRow.sRate, 
                         sResource = teRow.sResource,
-                        eNote = teRow.eNote
+                        eNote = teRow.eNote,
+                        eOrg3 = teRow.eOrg3,
+                        sOrg3 = teRow.sOrg3
                     };
 
                     await this.Navigation.PushAsync(new ProjectEntry(teProject, true));

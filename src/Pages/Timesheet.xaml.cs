@@ -25,7 +25,7 @@ namespace SelteDex.Pages
         long iUID;
         List<CodeDetails> pld;
         static List<TimeEntryRow> ple;
-        bool bRefresh;
+        bool bRefresh, bLoading;
         protected RestClient _swmClient;
         public long iUserID
         {
@@ -68,6 +68,10 @@ namespace SelteDex.Pages
                 // does not start a second load alongside this one.
                 bRefreshEntries = false;
                 LoadEntries();
+                // The XAML binds Command to the method LoadEntries with no BindingContext, so a pull
+                // left the spinner on and loaded nothing. A pull now reloads; a load that sets
+                // IsRefreshing itself (bLoading) does not start a second one.
+                refreshView.Command = new Command(() => { if (!bLoading) LoadEntries(); });
             }
             catch (Exception ex)
             {
@@ -105,6 +109,7 @@ namespace SelteDex.Pages
                     DateFormatHandling = DateFormatHandling.MicrosoftDateFormat
                 };
                 tsTotalHours = 0;
+                bLoading = true;
                 refreshView.IsRefreshing = true;
                 this.IsBusy = false;
                 // This one second pause comes before the connectivity check, so the refresh
@@ -213,6 +218,7 @@ namespace SelteDex.Pages
                 this.IsBusy = false;
                 await DisplayAlert("LoadEntries", ex.Message, "OK");
             }
+            bLoading = false;
             refreshView.IsRefreshing = false;
         }
         static void DeleteEntry(TimeEntry teEntry)
@@ -412,8 +418,8 @@ namespace SelteDex.Pages
                         }
                     }
                     // Rows with no project open the plain timesheet editor; rows with a project
-                    // open the project editor with a copy of the row. That copy does not carry
-                    // eOrg3 or sOrg3.
+                    // open the project editor with a copy of the row. The copy carries eOrg3 and
+                    // sOrg3 too, or saving the edit would send the fourth level's first org.
                     if (teRow.eProject0 == 0)
                     {
                         await Navigation.PushAsync(new Pages.TimesheetEntry(teRow, false));
@@ -451,7 +457,9 @@ namespace SelteDex.Pages
                             sProject2 = teRow.sProject2,
                             sRate = teRow.sRate,
                             sResource = teRow.sResource,
-                            eNote = teRow.eNote
+                            eNote = teRow.eNote,
+                            eOrg3 = teRow.eOrg3,
+                            sOrg3 = teRow.sOrg3
                         };
                         await Navigation.PushAsync(new Pages.ProjectEntry(temp, false));
                     }

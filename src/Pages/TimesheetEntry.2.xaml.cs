@@ -175,11 +175,15 @@ public partial class TimesheetEntry : ContentPage
                 pickOrg3.ItemsSource = null;
                 pickOrg3.Placeholder = "Select a " + lblOrg3.Text;
                 pickOrg3.IsEnabled = true;
+                // As at level 1, the lower picks are cleared too: Submit reads SelectedItem, so a
+                // stale pick would otherwise be sent under the new parent.
+                pickOrg3.SelectedItem = null;
                 iOrg3ID = 0;
 
                 pickOrg4.ItemsSource = null;
                 pickOrg4.Placeholder = "Nothing to pick.";
                 pickOrg4.IsEnabled = false;
+                pickOrg4.SelectedItem = null;
                 iOrg4ID = 0;
 
                 List<CodeDetails> suborgs = new List<CodeDetails>();
@@ -270,6 +274,7 @@ public partial class TimesheetEntry : ContentPage
                 pickOrg4.ItemsSource = null;
                 pickOrg4.Placeholder = "Select a " + lblOrg4.Text;
                 pickOrg4.IsEnabled = true;
+                pickOrg4.SelectedItem = null;
                 iOrg4ID = 0;
 
                 List<CodeDetails> suborgs = new List<CodeDetails>();
