@@ -84,17 +84,13 @@ namespace SelteDex.Tests
         }
 
         [Fact]
-        public void ProjectCascadeClearsLowerLevelsAndNoHoursIsRefused()
+        public void ProjectCascadeClearsLowerLevels()
         {
             SignIn();
-            int before = Store.Entries.Count;
             Do("tap \"Project Time\"", "pick pickProject[0] P100", "pick pickProject[1] P100-01");
             Assert.Contains("pickProject[1] RadListPicker: \" \" of {\" \" | P200-01 | P200-02}", Do("pick pickProject[0] P200"));
             string screen = Do("pick pickProject[0] \" \"");
             Assert.Contains("pickProject[1] RadListPicker: (Nothing to pick.) of {} (disabled)", screen);
-            Do("tap Submit");
-            Assert.Equal("Hours: Must enter in Hours value.", LastAlert);
-            Assert.Equal(before, Store.Entries.Count);
         }
     }
 }

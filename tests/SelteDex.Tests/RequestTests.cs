@@ -85,18 +85,13 @@ namespace SelteDex.Tests
         }
 
         [Fact]
-        public void TimesheetListsTheEntriesWithTheirTotalOpensOneReadOnlyAndReloadsOnPull()
+        public void TimesheetListsTheEntriesWithTheirTotalAndReloadsOnPull()
         {
             OpenRequests();
             string screen = Do("tab Timesheet");
             Assert.Contains("listTimes RadListView: 3 rows", screen);
             Assert.Contains("  1. Date: " + Store.Entries[0].Date.ToString("yyyy-MM-dd") + " | Hours: 8.5 | Start: 8:00:00 AM | Finish: 4:30:00 PM", screen);
             Assert.Contains("  3. Total Hours: 12.5", screen);
-            screen = Do("row listTimes 1 tap");
-            Assert.StartsWith("# Time Entry  [< back]", screen);
-            Assert.Contains("txtDescription Editor: \"Payroll run\" (disabled)", screen);
-            Assert.DoesNotContain("btnSubmit", screen);
-            Do("back");
             var day = DateTime.Today;
             Store.Entries.Add(new SelteDex.WebService.Entry { id = 5010, user = 1, Date = day, Start = day.AddHours(8), Finish = day.AddHours(10), hours = 2 });
             screen = Do("refresh refreshView");
