@@ -9,6 +9,7 @@ using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Platform;
 using Telerik.Maui.Controls;
 using Telerik.Maui.Controls.Compatibility.DataControls;
+using Telerik.Maui.Controls.Scheduler;
 
 namespace SelteDex.Device
 {
@@ -255,6 +256,9 @@ namespace SelteDex.Device
                         case RadCalendar c:
                             c.SelectedDate = date;
                             return null;
+                        case RadScheduler s:
+                            s.CurrentDate = date;
+                            return null;
                     }
                     break;
                 case ("time", _) when TimeSpan.TryParseExact(value, @"hh\:mm", CultureInfo.InvariantCulture, out var time):
@@ -289,6 +293,9 @@ namespace SelteDex.Device
                         return Set(() => l.SwipeItem(row, offset));
                     }
                     return "usage: row LIST ROW tap|swipe OFFSET";
+                case ("row", RadScheduler s):
+                    var shifts = s.AppointmentsSource.OfType<Appointment>().OrderBy(x => x.Start).Cast<object>().ToList();
+                    return Row(shifts, a[1], out var shift) ?? (s.IsShown((Appointment)shift) ? Set(() => s.TapAppointment((Appointment)shift)) : $"row {a[1]} is not in view");
                 case ("refresh", RefreshView r):
                     if (r.Command?.CanExecute(r.CommandParameter) == false)
                     {

@@ -59,6 +59,8 @@ namespace Telerik.Maui.Controls
         public void ScrollIntoView(TimeOnly time) => scrollTime = time;
 
         // The user taps a shown appointment: AppointmentTapped, then the edit dialog unless cancelled.
+        public bool IsShown(Appointment appointment) => shown.Any(n => n.Occurrence.Appointment == appointment);
+
         public void TapAppointment(Appointment appointment)
         {
             AppointmentNode node = shown.FirstOrDefault(n => n.Occurrence.Appointment == appointment)

@@ -1,5 +1,3 @@
-using Telerik.Maui.Controls;
-using Telerik.Maui.Controls.Scheduler;
 using Xunit;
 
 namespace SelteDex.Tests
@@ -16,15 +14,8 @@ namespace SelteDex.Tests
             var monday = Store.Schedule[0].Start.Date;
             Assert.Contains($"  1. {monday:yyyy-MM-dd} 08:00-16:30 REG", screen);
             Assert.Contains($"  6. {monday.AddDays(5):yyyy-MM-dd} 09:00-13:00 OT", screen);
-            // The scheduler opens on its Multi Day view from today; the person pages back to the shift's day.
-            var calendar = Phone.Find<RadScheduler>("myCalendar");
-            Phone.Ui(() =>
-            {
-                calendar.CurrentDate = monday.AddDays(5);
-                calendar.TapAppointment(calendar.AppointmentsSource.OfType<Appointment>().Last());
-                return 0;
-            });
-            Do("show");
+            // The scheduler opens from today; the person pages to the shift's day and taps it.
+            Do($"date myCalendar {monday.AddDays(5):yyyy-MM-dd}", "row myCalendar 6 tap");
             Assert.Equal(monday.AddDays(5).ToLongDateString() + ": OT", LastAlert);
         }
     }
