@@ -57,7 +57,12 @@ namespace SelteDex.WebService
                 lock (s)
                 {
                     var ss = s.Sessions.FirstOrDefault(x => x.Id == session);
-                    string err = ss == null ? "Unknown session." : ss.User != user ? "The session is not this user's." : !ss.Open ? "The session has already ended." : null;
+                    if (ss == null)
+                    {
+                        // No record of it (session 0 after an offline sign-in): nothing left to end.
+                        return Reply(0);
+                    }
+                    string err = ss.User != user ? "The session is not this user's." : !ss.Open ? "The session has already ended." : null;
                     if (err != null)
                     {
                         return Reply(1, err);

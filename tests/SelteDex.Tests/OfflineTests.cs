@@ -94,7 +94,7 @@ namespace SelteDex.Tests
         {
             GoOffline();
             SignIn();
-            Do("tap \"Time Entry\"", "time tpLocalStart 07:00", "time tpLocalFinish 09:30", "tap Submit", "back", "tap Logout", "online");
+            Do("tap \"Time Entry\"", "time tpLocalStart 07:00", "time tpLocalFinish 09:30", "tap Submit", "back", "online", "tap Logout");
             int before = Store.Entries.Count;
             SignIn();
             Do("tap \"Time Entry\"", "time tpLocalStart 10:00", "time tpLocalFinish 11:00", "tap Submit");
