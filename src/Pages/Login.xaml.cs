@@ -121,10 +121,9 @@ namespace SelteDex.Pages
                         RequestFormat = DataFormat.Json
                     };
                     requestLogin.AddJsonBody(liData);
-                    // Blocks the UI thread until the request finishes, even though the handler is
-                    // async. The login button and "Forgot Password" link were hidden first, so a
-                    // second tap cannot start a parallel request while this one runs.
-                    RestResponse response = _swmClient.ExecuteAsync(requestLogin).GetAwaiter().GetResult();
+                    // The login button and "Forgot Password" link were hidden first, so a second
+                    // tap cannot start a parallel request while this one runs.
+                    RestResponse response = await _swmClient.ExecuteAsync(requestLogin);
 
                     if (response.ErrorException != null)
                     {

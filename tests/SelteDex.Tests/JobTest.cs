@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using SelteDex.Device;
 using SelteDex.WebService;
@@ -59,6 +61,35 @@ namespace SelteDex.Tests
                 SetAddress(Url);
             }
             return Do("type usernameEntry " + user, "type passwordEntry " + password, "tap Login");
+        }
+
+        /// <summary>
+        /// Points the app at a folder of the web service that has no routes, so each request is
+        /// answered with an error status (404), as by a server in trouble.
+        /// </summary>
+        protected void BreakServer() => Phone.Ui(() => SelteDex.Utilities.SMServices.SMURL = Url + "/down");
+
+        /// <summary>
+        /// Runs the commands with the app pointed at an address that takes each request and never
+        /// answers, and asserts that the UI thread stays free while the app waits (after 2.5 s the
+        /// address is closed, so the waiting request fails); the address is then set back.
+        /// </summary>
+        protected void AssertNoFreeze(params string[] commands)
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            string url = Phone.Ui(() => SelteDex.Utilities.SMServices.SMURL);
+            Phone.Ui(() => SelteDex.Utilities.SMServices.SMURL = "http://" + silent.LocalEndpoint);
+            var free = Task.Run(async () =>
+            {
+                await Task.Delay(2500);
+                bool answered = Task.Run(() => Phone.Ui(() => 0)).Wait(1000);
+                silent.Stop();
+                return answered;
+            });
+            Do(commands);
+            Assert.True(free.Result, "the UI thread froze while the app waited on the server");
+            Phone.Ui(() => SelteDex.Utilities.SMServices.SMURL = url);
         }
 
         /// <summary>The last alert's title and message, as "Title: message".</summary>

@@ -36,6 +36,14 @@ namespace SelteDex.Tests
         }
 
         [Fact]
+        public void SignInKeepsThePhoneAnsweringWhileTheServerIsSlow()
+        {
+            SetAddress(Url);
+            AssertNoFreeze("type usernameEntry jsmith", "type passwordEntry pass1", "tap Login");
+            Assert.StartsWith("Logon Error: ", LastAlert);
+        }
+
+        [Fact]
         public void ForgotPasswordShowsOnlyWhileTheLayoutTurnsItOn()
         {
             Assert.DoesNotContain("Forgot Password?", Do("show"));
