@@ -30,15 +30,18 @@ namespace SelteDex.Utilities
             }
         }
 
+        private const string GeneralSettingsKey = "sm_generalsettings";
+        private static readonly string GeneralSettingsDefault = string.Empty;
+
         public static string GeneralSettings
         {
             get
             {
-                return Preferences.Default.Get(SMURLSettingKey, SMURLSettingDefault);
+                return Preferences.Default.Get(GeneralSettingsKey, GeneralSettingsDefault);
             }
             set
             {
-                Preferences.Default.Set(SMURLSettingKey, value);
+                Preferences.Default.Set(GeneralSettingsKey, value);
             }
         }
 
