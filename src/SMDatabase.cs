@@ -621,7 +621,7 @@ namespace SelteDex
 
 		/// <summary>
 		/// Lists the direct, active children of a project, ordered by code. Returns an empty list
-		/// when GetProjectLevel reports -1.
+		/// when GetProjectLevel reports -1, 0 (no level column set) or 10 (no column below level9).
 		/// </summary>
 		public List<ProjectLevelDetails> GetSubProjectList(long iProjectID)
 		{
@@ -633,7 +633,7 @@ namespace SelteDex
 				// children are rows whose level2 is set. A missing project makes LookupProject
 				// return null, and the null dereference lands in the catch as -1.
 				int iChildLevel = GetProjectLevel(iProjectID);
-				if (iChildLevel != -1)
+				if (iChildLevel > 0 && iChildLevel < 10)
 				{
                     List<SMdb.ProjectTable> projs = new List<SMdb.ProjectTable>();
 
@@ -886,7 +886,7 @@ namespace SelteDex
 						sWhere = "where level3 = " + org3.ToString() + " and level4 <> 0 and level5 = 0 ";
 						break;
 					default:
-						sWhere = "where level1 = 0";
+						sWhere = "where level1 = 0 ";
 						break;
 
 				}
