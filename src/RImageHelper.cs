@@ -27,6 +27,11 @@ namespace SelteDex
             {
                 // Quality 100 is the highest JPEG setting, which makes the output large.
                 transformedImage.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+                // The JPEG bytes are all that is returned, so the three bitmaps free their pixel
+                // memory now rather than at some later collection.
+                transformedImage.Recycle();
+                resizedImage.Recycle();
+                originalImage.Recycle();
                 return stream.ToArray();
             }
         }
