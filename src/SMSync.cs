@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using RestSharp;
 using static SelteDex.SMdb;
 using SelteDex.Utilities;
+using System.Globalization;
 using System.Net;
 
 namespace SelteDex
@@ -37,6 +38,8 @@ namespace SelteDex
                 // The server takes the last sync as an OLE Automation date, a day count since
                 // 1899-12-30 with the time as a fraction; noon on 2 Jan 1900 gives 3.5.
                 double dSyncDate = dtLastSyncDate.ToOADate();
+                // Taken before the downloads, so a change made while they run is fetched next time.
+                DateTime dtSyncStart = DateTime.Now;
 
 
                 int iRecordNo = 1;                                  // used to count the records in the debugger
@@ -50,7 +53,9 @@ namespace SelteDex
                 {
                     Timeout = TimeSpan.FromSeconds(30)
                 };
-                // A new client with a 30 second timeout replaces the field on every call.
+                // A new client with a 30 second timeout replaces the field on every call; the
+                // one it replaces is disposed first.
+                _swmClient.Dispose();
                 _swmClient = new RestClient(options);
 
                 var networkAccess = Connectivity.NetworkAccess;
@@ -95,9 +100,9 @@ namespace SelteDex
                         // ***** USERS ******
                         restRequest = new RestRequest(sweEndPoint + "/getsyncuserslist/{lastsync}", Method.Get); // Method GET
                         restRequest.RequestFormat = DataFormat.Json;
-                        // The OLE date goes into the URL through double.ToString, so the decimal
-                        // separator follows the device culture.
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        // The OLE date goes into the URL in the invariant form, so the decimal
+                        // separator is a point whatever the device culture.
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -141,7 +146,7 @@ namespace SelteDex
                         // The web form layout and the timesheet layout come from the same endpoint
                         // and land in the same table, keyed only by layout id.
                         restRequest.AddUrlSegment("formname", "SonicWebMobile");
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -182,7 +187,7 @@ namespace SelteDex
                         restRequest = new RestRequest(sweEndPoint + "/getsynclayoutlist/{formname}/{lastsync}", Method.Get); // Method GET
                         restRequest.RequestFormat = DataFormat.Json;
                         restRequest.AddUrlSegment("formname", "TimesheetEntry");
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -222,7 +227,7 @@ namespace SelteDex
                         // ***** ORGS ******
                         restRequest = new RestRequest(sweEndPoint + "/getsyncorgslist/{lastsync}", Method.Get); // Method GET
                         restRequest.RequestFormat = DataFormat.Json;
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -261,7 +266,7 @@ namespace SelteDex
                         // ***** PROJECTS ******
                         restRequest = new RestRequest(sweEndPoint + "/getsyncprojectslist/{lastsync}", Method.Get); // Method GET
                         restRequest.RequestFormat = DataFormat.Json;
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -300,7 +305,7 @@ namespace SelteDex
                         // ***** SETTINGS ******
                         restRequest = new RestRequest(sweEndPoint + "/getsyncsettingslist/{lastsync}", Method.Get); // Method GET
                         restRequest.RequestFormat = DataFormat.Json;
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -339,7 +344,7 @@ namespace SelteDex
                         // ***** RATES ******
                         restRequest = new RestRequest(sweEndPoint + "/getsyncrateslist/{lastsync}", Method.Get); // Method GET
                         restRequest.RequestFormat = DataFormat.Json;
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -378,7 +383,7 @@ namespace SelteDex
                         // ***** LOCATIONS ******
                         restRequest = new RestRequest(sweEndPoint + "/getsynclocationslist/{lastsync}", Method.Get); // Method GET
                         restRequest.RequestFormat = DataFormat.Json;
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -417,7 +422,7 @@ namespace SelteDex
                         // ***** RESOURCES ******
                         restRequest = new RestRequest(sweEndPoint + "/getsyncresourceslist/{lastsync}", Method.Get); // Method GET
                         restRequest.RequestFormat = DataFormat.Json;
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -459,7 +464,7 @@ namespace SelteDex
                         // Only the signed-in user's schedule is fetched; the other lists are not
                         // filtered by user.
                         restRequest.AddUrlSegment("userid", iUserID);
-                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString());
+                        restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
                         response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
 
@@ -522,7 +527,7 @@ namespace SelteDex
                         if (bSyncSuccess == true)
                         {
                             // update the date/time of the last sync
-                            SMServices.SMLASTSYNC = DateTime.Now.ToString();
+                            SMServices.SMLASTSYNC = dtSyncStart.ToString();
                         }
                     }
                 }
@@ -760,9 +765,9 @@ namespace SelteDex
 
                             if (o.eHours == 0)
                             {
-                                // TimeSpan.Hours keeps only the whole hours component, so 08:00 to
-                                // 10:45 gives 2 and a span of 25 hours gives 1.
-                                decHours = (decimal)(dEndOne - dStartOne).Hours;
+                                // The whole span in hours, so 08:00 to 10:45 gives 2.75 and a span
+                                // of 25 hours gives 25.
+                                decHours = (decimal)(dEndOne - dStartOne).TotalHours;
                             }
                             else
                             {
@@ -829,11 +834,13 @@ namespace SelteDex
 
                             if (response.IsSuccessful == false)
                             {
-                                // A failed request does not stop the loop, and the row is still
-                                // deleted below, so that entry is dropped without being resent.
+                                // A failed request keeps the row for the next sync and marks the
+                                // sync as failed.
                                 var sErrorMsg = response.Content;
 
+                                bSyncSuccess = false;
                                 // keep processing the remaining records even if a row failed
+                                continue;
                             }
                             else
                             {

@@ -188,9 +188,8 @@ namespace SelteDex.WebService
         {
             app.MapGet(route, (HttpRequest r) =>
             {
-                // The app writes the number with the device culture, so a comma may be the
-                // decimal separator.
-                string text = ((string)r.RouteValues["lastsync"]).Replace(',', '.');
+                // The number is read in the invariant form, with a point as the decimal separator.
+                string text = (string)r.RouteValues["lastsync"];
                 if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double oa) || oa < -657435 || oa > 2958465)
                 {
                     return Results.BadRequest("lastsync must be an OLE Automation date.");

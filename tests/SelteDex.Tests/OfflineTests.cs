@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 namespace SelteDex.Tests
@@ -133,6 +134,61 @@ namespace SelteDex.Tests
                 Assert.Equal("Admin Changed", App.Database.LookupUser(3).name);
                 return 0;
             });
+        }
+
+        [Fact]
+        public void AQueuedEntryStaysQueuedWhenItsUploadFails()
+        {
+            GoOffline();
+            SignIn();
+            Do("tap \"Time Entry\"", "time tpLocalStart 07:00", "time tpLocalFinish 09:30", "tap Submit", "back", "tap Logout", "online");
+            SignIn();
+            Do("tap \"Time Entry\"", "time tpLocalStart 10:00", "time tpLocalFinish 11:00");
+            BreakServer();
+            Do("tap Submit");
+            Assert.StartsWith("Submit Error", LastAlert);
+            Assert.Single(Phone.Ui(() => App.Database.SelectTimeEntryTable()));
+        }
+
+        [Fact]
+        public void AQueuedEntryWithoutStoredHoursGoesUpWithItsWholeSpan()
+        {
+            GoOffline();
+            SignIn();
+            Do("tap \"Time Entry\"", "time tpLocalStart 07:00", "time tpLocalFinish 09:45", "tap Submit", "back", "tap Logout", "online");
+            // A queued row with zero hours takes them from its start and finish.
+            Phone.Ui(() =>
+            {
+                var row = App.Database.SelectTimeEntryTable().Single();
+                row.eHours = 0;
+                return App.Database.UpdateTimeEntryTable(row);
+            });
+            int before = Store.Entries.Count;
+            SignIn();
+            Do("tap \"Time Entry\"", "time tpLocalStart 10:00", "time tpLocalFinish 11:00", "tap Submit");
+            Assert.Equal(2.75m, Store.Entries[before].hours);
+        }
+
+        [Fact]
+        public void ASyncOnACommaDecimalPhoneFetchesTheChangedRows()
+        {
+            var cultures = Phone.Ui(() => (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture));
+            try
+            {
+                Phone.Ui(() => CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("de-DE"));
+                SignIn();
+                Do("tap Logout");
+                var admin = Store.Users.Single(u => u.code == "admin");
+                admin.name = "Admin Changed";
+                admin.modified = DateTime.Now.AddMinutes(1);
+                SignIn();
+                Assert.DoesNotContain(Phone.Alerts, a => a.Title == "Sync Un-successful");
+                Assert.Equal("Admin Changed", Phone.Ui(() => App.Database.LookupUser(3).name));
+            }
+            finally
+            {
+                Phone.Ui(() => (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture) = cultures);
+            }
         }
     }
 }
