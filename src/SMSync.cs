@@ -67,9 +67,9 @@ namespace SelteDex
                     var restRequest = new RestRequest(sweEndPoint + "/offlinemodeenabled", Method.Get); // Method GET
                     restRequest.RequestFormat = DataFormat.Json;
 
-                    // Each request is awaited by blocking the calling thread rather than with
-                    // await, so this method can block for up to 30 seconds per request.
-                    RestResponse response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                    // Each request is awaited, so the calling page stays answering for up to 30
+                    // seconds per request.
+                    RestResponse response = await _swmClient.ExecuteAsync(restRequest);
 
                     // A failed check leaves the stored flag at "false", which turns off the
                     // downloads here and both upload methods until a later check succeeds.
@@ -104,7 +104,7 @@ namespace SelteDex
                         // separator is a point whatever the device culture.
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -148,7 +148,7 @@ namespace SelteDex
                         restRequest.AddUrlSegment("formname", "SonicWebMobile");
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -189,7 +189,7 @@ namespace SelteDex
                         restRequest.AddUrlSegment("formname", "TimesheetEntry");
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -229,7 +229,7 @@ namespace SelteDex
                         restRequest.RequestFormat = DataFormat.Json;
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -268,7 +268,7 @@ namespace SelteDex
                         restRequest.RequestFormat = DataFormat.Json;
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -307,7 +307,7 @@ namespace SelteDex
                         restRequest.RequestFormat = DataFormat.Json;
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -346,7 +346,7 @@ namespace SelteDex
                         restRequest.RequestFormat = DataFormat.Json;
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -385,7 +385,7 @@ namespace SelteDex
                         restRequest.RequestFormat = DataFormat.Json;
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -424,7 +424,7 @@ namespace SelteDex
                         restRequest.RequestFormat = DataFormat.Json;
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -466,7 +466,7 @@ namespace SelteDex
                         restRequest.AddUrlSegment("userid", iUserID);
                         restRequest.AddUrlSegment("lastsync", dSyncDate.ToString(CultureInfo.InvariantCulture));
 
-                        response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                        response = await _swmClient.ExecuteAsync(restRequest);
 
 
                         if (response.IsSuccessful == false)
@@ -603,7 +603,7 @@ namespace SelteDex
                             restRequest.RequestFormat = DataFormat.Json;
                             restRequest.AddJsonBody(clockPunch);
 
-                            RestResponse response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                            RestResponse response = await _swmClient.ExecuteAsync(restRequest);
 
                             if (response.IsSuccessful == false)
                             {
@@ -666,7 +666,7 @@ namespace SelteDex
                             restRequest.RequestFormat = DataFormat.Json;
                             restRequest.AddJsonBody(clockPunch);
 
-                            RestResponse response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                            RestResponse response = await _swmClient.ExecuteAsync(restRequest);
 
 
                             if (response.IsSuccessful == false)
@@ -830,7 +830,7 @@ namespace SelteDex
                             restRequest.RequestFormat = DataFormat.Json;
                             restRequest.AddJsonBody(timeEntryRow);
 
-                            RestResponse response = _swmClient.ExecuteAsync(restRequest).GetAwaiter().GetResult();
+                            RestResponse response = await _swmClient.ExecuteAsync(restRequest);
 
                             if (response.IsSuccessful == false)
                             {
