@@ -124,15 +124,15 @@ public partial class RequestNew : ContentPage
             dtLStart = cal.SelectedDate.Value.Date;
             dtLStart = dtLStart.Add(tpLocalStart.Time.Value);
             // Round-tripping through an "MM/dd/yyyy hh:mm tt" string drops seconds and fractions;
-            // Convert.ToDateTime parses with the current culture, so this relies on that culture
-            // reading the month-first format.
-            string strDT = dtLStart.ToString("MM/dd/yyyy hh:mm tt");
-            dtLStart = Convert.ToDateTime(strDT);
+            // both ways use the invariant culture, so a day-first culture or one without AM/PM
+            // designators reads the same date and time back.
+            string strDT = dtLStart.ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.InvariantCulture);
+            dtLStart = Convert.ToDateTime(strDT, System.Globalization.CultureInfo.InvariantCulture);
 
             dtLEnd = cal.SelectedDate.Value.Date;
             dtLEnd = dtLEnd.Add(tpLocalFinish.Time.Value);
-            strDT = dtLEnd.ToString("MM/dd/yyyy hh:mm tt");
-            dtLEnd = Convert.ToDateTime(strDT);
+            strDT = dtLEnd.ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.InvariantCulture);
+            dtLEnd = Convert.ToDateTime(strDT, System.Globalization.CultureInfo.InvariantCulture);
 
             // A finish earlier than the start is taken as crossing midnight. Example: start 10:00
             // PM, finish 2:00 AM gives finish on the next day and 4 hours.

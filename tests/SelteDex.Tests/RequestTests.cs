@@ -1,3 +1,4 @@
+using System.Globalization;
 using SelteDex.WebService;
 using Xunit;
 
@@ -28,6 +29,26 @@ namespace SelteDex.Tests
             var added = Store.Requests.Where(r => r.id != 7001).OrderBy(r => r.Date).ToList();
             Assert.Equal(new[] { (DateTime.Today.AddDays(7), 8m, "SICK"), (DateTime.Today.AddDays(9), 4m, "SICK") }, added.Select(r => (r.Date, r.hours, r.type)));
             Assert.Equal(DateTime.Today.AddDays(9).AddHours(12), added[1].End);
+        }
+
+        [Fact]
+        public void NewRequestKeepsThePickedDayAndAfternoonTimeUnderADayFirstCulture()
+        {
+            OpenRequests();
+            var (culture, uiCulture) = Phone.Ui(() => (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture));
+            try
+            {
+                // German writes the day first and has no AM/PM designators.
+                Phone.Ui(() => CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("de-DE"));
+                Do("time tpLocalStart 08:00", "time tpLocalFinish 13:00", "date RequestCalendar " + Day(7), "tap Submit");
+            }
+            finally
+            {
+                Phone.Ui(() => (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture) = (culture, uiCulture));
+            }
+            var day = DateTime.Today.AddDays(7);
+            var added = Store.Requests.Where(r => r.id != 7001).Select(r => (r.Date, r.hours, r.Start, r.End));
+            Assert.Equal(new[] { (day, 5m, day.AddHours(8), day.AddHours(13)) }, added);
         }
 
         [Fact]
