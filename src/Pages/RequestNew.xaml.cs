@@ -268,11 +268,12 @@ public partial class RequestNew : ContentPage
                 req.AddJsonBody(nr);
 
                 var _response = await _swmClient.ExecuteAsync(req);
-                // A failed HTTP status is not shown to the user; the finally block only restores
-                // the buttons.
+                // A failed HTTP status is shown to the user and the entries stay so they can be
+                // resent; the finally block restores the buttons.
                 if (!_response.IsSuccessful)
                 {
                     var sError = _response.Content;
+                    await DisplayAlert("Sonic Mobile", "Server Error. Status: " + _response.StatusCode + "-" + _response.StatusDescription, "OK");
                 }
                 else
                 {
@@ -364,7 +365,8 @@ public partial class RequestNew : ContentPage
                 if (!_response.IsSuccessful)
                 {
                     var sError = _response.Content;
-
+                    ControlsVisable(false);
+                    DisplayAlert("LayoutForm Error", "Server Error. Status: " + _response.StatusCode + "-" + _response.StatusDescription, "OK");
                 }
                 else
                 {

@@ -52,6 +52,17 @@ namespace SelteDex.Tests
         }
 
         [Fact]
+        public void NewRequestSubmitTellsTheUserWhenTheServerFails()
+        {
+            OpenRequests();
+            Do("type txtHours 4", "date RequestCalendar " + Day(7));
+            BreakServer();
+            string screen = Do("tap Submit");
+            Assert.Equal("Sonic Mobile: Server Error. Status: NotFound-Not Found", LastAlert);
+            Assert.Contains("grdRequests RadDataGrid: 1 rows", screen);
+        }
+
+        [Fact]
         public void NewRequestRefusesDeleteWithoutASelectedRowAndZeroHours()
         {
             OpenRequests();
