@@ -130,14 +130,14 @@ public partial class RequestTimesheet : ContentPage
                 swmRequest.RequestFormat = DataFormat.Json;
 
                 swmRequest.AddUrlSegment("user", iUserID); // replaces matching token in request.Resource
-                // This blocks on the request until it completes or the 30 second client timeout
-                // passes.
-                RestResponse response = _swmClient.ExecuteAsync(swmRequest).GetAwaiter().GetResult();
-                // When the request fails, pllEntries keeps whatever the previous load put there,
-                // so the old rows are shown again.
+                RestResponse response = await _swmClient.ExecuteAsync(swmRequest);
+                // When the request fails, the user is told and the rows of the previous load are
+                // dropped, so they are not shown as current.
                 if (!response.IsSuccessful)
                 {
                     string rawResponse = response.Content;
+                    RequestTimesheet.pllEntries = null;
+                    await DisplayAlert("Sonic Mobile", "Server Error. Status: " + response.StatusCode + "-" + response.StatusDescription, "OK");
                 }
                 else
                 {
@@ -250,7 +250,7 @@ public partial class RequestTimesheet : ContentPage
         refreshView.IsRefreshing = false;
     }
 
-    static void DeleteEntry(TimeEntry teEntry)
+    void DeleteEntry(TimeEntry teEntry)
     {
         ReturnIDError solid = new ReturnIDError();
 
@@ -338,6 +338,7 @@ public partial class RequestTimesheet : ContentPage
                 else
                 {
                     Application.Current.MainPage.DisplayAlert("Sonic Mobile", "Entry Deleted Successfully.", "OK");
+                    this.LoadEntries();
                 }
             }
         }

@@ -132,6 +132,16 @@ namespace SelteDex.Tests
         }
 
         [Fact]
+        public void TimesheetReloadKeepsThePhoneAnsweringAndDropsTheOldRowsWhenTheServerFails()
+        {
+            OpenRequests();
+            Do("tab Timesheet");
+            AssertNoFreeze("refresh refreshView");
+            Assert.StartsWith("Sonic Mobile: Server Error. Status: ", LastAlert);
+            Assert.Contains("listTimes RadListView: 1 rows", Do("show"));
+        }
+
+        [Fact]
         public void OfflineTheRequestsPageAddsTheRequestOfflineTab()
         {
             SignIn();
