@@ -197,11 +197,12 @@ public partial class RequestAccruals : ContentPage
                 request.RequestFormat = DataFormat.Json;
                 request.AddUrlSegment("user", iUserID); //replaces matching token in request.Resource
                 var response = await _swmClient.ExecuteAsync(request);
-                // A failed response returns without an alert, leaving the grid empty; the finally
+                // A failed response is shown in an alert and leaves the grid empty; the finally
                 // block still clears IsBusy.
                 if (!response.IsSuccessful)
                 {
                     var content = response.Content; //Raw content as string
+                    await DisplayAlert("Sonic Mobile", "Server Error. Status: " + response.StatusCode + "-" + response.StatusDescription, "OK");
                     return;
                 }
                 if (response.IsSuccessful)

@@ -228,8 +228,10 @@ namespace SelteDex.Pages
 
 					if (!jsonResponse.IsSuccessful)
 					{
-						// A failed HTTP call leaves the current grid contents unchanged and shows
-						// no alert.
+						// A failed HTTP call empties the grid, so no old rows show as current, and
+						// tells the user.
+						((BindingContext as RequestModel).NewRequestItems).Clear();
+						await DisplayAlert("Sonic Mobile", "Server Error. Status: " + jsonResponse.StatusCode + "-" + jsonResponse.StatusDescription, "OK");
 						return;
 					}
 
@@ -318,8 +320,9 @@ namespace SelteDex.Pages
 
 					if (!jsonResponse.IsSuccessful)
 					{
-						// A failed HTTP call returns without an alert. The finally block still
+						// A failed HTTP call is shown in an alert. The finally block still
 						// restores the buttons and clears IsBusy.
+						await DisplayAlert("Sonic Mobile", "Server Error. Status: " + jsonResponse.StatusCode + "-" + jsonResponse.StatusDescription, "OK");
 						return;
 					}
 
@@ -431,6 +434,7 @@ namespace SelteDex.Pages
 
 					if (!jsonResponse.IsSuccessful)
 					{
+						await DisplayAlert("Sonic Mobile", "Server Error. Status: " + jsonResponse.StatusCode + "-" + jsonResponse.StatusDescription, "OK");
 						return;
 					}
 

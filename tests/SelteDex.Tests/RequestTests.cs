@@ -92,6 +92,16 @@ namespace SelteDex.Tests
         }
 
         [Fact]
+        public void PendingUpdateTellsTheUserWhenTheServerFails()
+        {
+            OpenRequests();
+            Do("tab Pending", "edit grdPendingRequests 1 Hours 6");
+            BreakServer();
+            Do("tap Update");
+            Assert.Equal("Sonic Mobile: Server Error. Status: NotFound-Not Found", LastAlert);
+        }
+
+        [Fact]
         public void PendingPullToRefreshShowsRequestsMadeSince()
         {
             OpenRequests();
@@ -114,6 +124,16 @@ namespace SelteDex.Tests
             Do("back", "tap Logout");
             Store.SetLayoutValue("SonicWebMobile", "accrualSummary", "False");
             Assert.Contains("tabs: *Requests* | Pending | Timesheet\n", OpenRequests());
+        }
+
+        [Fact]
+        public void OpeningRequestsWhileTheServerFailsSaysSoForEachListThatLoads()
+        {
+            SignIn();
+            BreakServer();
+            Do("tap Requests");
+            // Pending, Accruals and Timesheet each load their list as the tabs are made.
+            Assert.Equal(3, Phone.Alerts.Count(a => a.Title + ": " + a.Message == "Sonic Mobile: Server Error. Status: NotFound-Not Found"));
         }
 
         [Fact]
