@@ -1,3 +1,4 @@
+using System.Globalization;
 using SelteDex.WebService;
 using Xunit;
 
@@ -31,6 +32,37 @@ namespace SelteDex.Tests
         }
 
         [Fact]
+        public void NewRequestKeepsThePickedDayAndAfternoonTimeUnderADayFirstCulture()
+        {
+            OpenRequests();
+            var (culture, uiCulture) = Phone.Ui(() => (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture));
+            try
+            {
+                // German writes the day first and has no AM/PM designators.
+                Phone.Ui(() => CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("de-DE"));
+                Do("time tpLocalStart 08:00", "time tpLocalFinish 13:00", "date RequestCalendar " + Day(7), "tap Submit");
+            }
+            finally
+            {
+                Phone.Ui(() => (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture) = (culture, uiCulture));
+            }
+            var day = DateTime.Today.AddDays(7);
+            var added = Store.Requests.Where(r => r.id != 7001).Select(r => (r.Date, r.hours, r.Start, r.End));
+            Assert.Equal(new[] { (day, 5m, day.AddHours(8), day.AddHours(13)) }, added);
+        }
+
+        [Fact]
+        public void NewRequestSubmitTellsTheUserWhenTheServerFails()
+        {
+            OpenRequests();
+            Do("type txtHours 4", "date RequestCalendar " + Day(7));
+            BreakServer();
+            string screen = Do("tap Submit");
+            Assert.Equal("Sonic Mobile: Server Error. Status: NotFound-Not Found", LastAlert);
+            Assert.Contains("grdRequests RadDataGrid: 1 rows", screen);
+        }
+
+        [Fact]
         public void NewRequestRefusesDeleteWithoutASelectedRowAndZeroHours()
         {
             OpenRequests();
@@ -60,6 +92,16 @@ namespace SelteDex.Tests
         }
 
         [Fact]
+        public void PendingUpdateTellsTheUserWhenTheServerFails()
+        {
+            OpenRequests();
+            Do("tab Pending", "edit grdPendingRequests 1 Hours 6");
+            BreakServer();
+            Do("tap Update");
+            Assert.Equal("Sonic Mobile: Server Error. Status: NotFound-Not Found", LastAlert);
+        }
+
+        [Fact]
         public void PendingPullToRefreshShowsRequestsMadeSince()
         {
             OpenRequests();
@@ -85,6 +127,16 @@ namespace SelteDex.Tests
         }
 
         [Fact]
+        public void OpeningRequestsWhileTheServerFailsSaysSoForEachListThatLoads()
+        {
+            SignIn();
+            BreakServer();
+            Do("tap Requests");
+            // Pending, Accruals and Timesheet each load their list as the tabs are made.
+            Assert.Equal(3, Phone.Alerts.Count(a => a.Title + ": " + a.Message == "Sonic Mobile: Server Error. Status: NotFound-Not Found"));
+        }
+
+        [Fact]
         public void TimesheetListsTheEntriesWithTheirTotalAndReloadsOnPull()
         {
             OpenRequests();
@@ -97,6 +149,16 @@ namespace SelteDex.Tests
             screen = Do("refresh refreshView");
             Assert.Contains("refreshView RefreshView: pull to refresh", screen);
             Assert.Contains("  4. Total Hours: 14.5", screen);
+        }
+
+        [Fact]
+        public void TimesheetReloadKeepsThePhoneAnsweringAndDropsTheOldRowsWhenTheServerFails()
+        {
+            OpenRequests();
+            Do("tab Timesheet");
+            AssertNoFreeze("refresh refreshView");
+            Assert.StartsWith("Sonic Mobile: Server Error. Status: ", LastAlert);
+            Assert.Contains("listTimes RadListView: 1 rows", Do("show"));
         }
 
         [Fact]
