@@ -269,7 +269,7 @@ namespace SelteDex.Pages
                     // The user id is sent trimmed, as a query parameter rather than a JSON body.
                     // This differs from the login request.
                     requestPassword.AddQueryParameter("UserID", this.usernameEntry.Text.ToString().Trim());
-                    RestResponse response = _swmClient.ExecuteAsync(requestPassword).GetAwaiter().GetResult();
+                    RestResponse response = await _swmClient.ExecuteAsync(requestPassword);
 
                     if (response.ErrorException != null)
                     {

@@ -112,7 +112,7 @@ namespace SelteDex.Pages
                             changepasswordrequest.RequestFormat = DataFormat.Json;
                             changepasswordrequest.AddJsonBody(changepasswordDetails);
 
-                            RestResponse swresponse = _swmClient.ExecuteAsync(changepasswordrequest).GetAwaiter().GetResult();
+                            RestResponse swresponse = await _swmClient.ExecuteAsync(changepasswordrequest);
 
                             if (swresponse.ErrorException != null)
                             {
@@ -121,6 +121,7 @@ namespace SelteDex.Pages
                                 string message = "Error retrieving response from server." + Environment.NewLine +
                                     "Please check Webservice Address is correct and/or Webservice is online.";
                                 var swexception = new Exception(message, swresponse.ErrorException);
+                                idError.id = 1;
                                 wsErrorMessage = (string)(swexception.InnerException.Message + Environment.NewLine + swexception.Message);
                             }
                             else

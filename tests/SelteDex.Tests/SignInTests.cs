@@ -44,6 +44,17 @@ namespace SelteDex.Tests
         }
 
         [Fact]
+        public void ForgotPasswordKeepsThePhoneAnsweringWhileTheServerIsSlow()
+        {
+            SignIn();
+            Logout();
+            Do("type usernameEntry jsmith");
+            AssertNoFreeze("tap \"Forgot Password?\"");
+            Assert.StartsWith("Forgot Password Error: Error retrieving response from server.", LastAlert);
+            Assert.Empty(Store.PasswordResets);
+        }
+
+        [Fact]
         public void ForgotPasswordShowsOnlyWhileTheLayoutTurnsItOn()
         {
             Assert.DoesNotContain("Forgot Password?", Do("show"));
@@ -154,6 +165,16 @@ namespace SelteDex.Tests
             SignIn("jsmith", "pass1");
             Assert.EndsWith("Invalid UserID and/or Password", LastAlert);
             Assert.StartsWith("# Welcome back John Smith", SignIn("jsmith", "new1"));
+        }
+
+        [Fact]
+        public void ChangePasswordKeepsThePhoneAnsweringWhileTheServerIsSlow()
+        {
+            SignIn();
+            Do("tab Profile", "type passwordEntry pass1", "type newpasswordEntry new1", "type confirmnewpasswordEntry new1");
+            AssertNoFreeze("tap \"Change Password\"");
+            Assert.StartsWith("Change Password Error: ", LastAlert);
+            Assert.Equal("pass1", Store.Users[0].password);
         }
     }
 }
