@@ -172,6 +172,12 @@ namespace SelteDex.Pages
                         wsUserCode = usrLoginData[0].code;
                         wsUserName = usrLoginData[0].name;
                     }
+                    else
+                    {
+                        IsBusy = false;
+                        await DisplayAlert("Logon Error", "No Internet Connection.", "OK");
+                        return;
+                    }
                 }
                 // Any positive id counts as a successful sign-in. Offline sign-in never sets
                 // wsSession or wsUserOrg, so both stay 0 and are stored as 0 in Global.
