@@ -139,6 +139,8 @@ public partial class Schedule : ContentPage
                 else
                 {
                     string err = response.Content;
+                    DisplayAlert("LoadSchedule", "Server Error. Status: " + response.StatusCode.ToString() + "-" + response.StatusDescription, "OK");
+                    return;
                 }
             }
             else
@@ -152,6 +154,7 @@ public partial class Schedule : ContentPage
                 {
                     IsBusy = false;
                     DisplayAlert("SonicWebMobile", "No Reponse from Server, please check your network connection and try again.", "OK");
+                    return;
                 }
 
             }
@@ -159,9 +162,8 @@ public partial class Schedule : ContentPage
 
             MySchedule = new List<myAppointment>();
 
-            // If neither the server nor the local database filled pllSchedule, this loop sees the
-            // previous static list, or null on first load; a null list throws here and the catch
-            // shows an alert.
+            // Each path that reaches here has just filled pllSchedule; a failed load has already
+            // told the user and returned, so no previous user's shifts are shown.
             foreach (var item in pllSchedule)
             {
                 // Each date string is itself JSON, so it is parsed again here; ISO format settings
@@ -174,9 +176,9 @@ public partial class Schedule : ContentPage
 
                 DateTime dEtime = Convert.ToDateTime(JsonConvert.DeserializeObject(item.sEnd, settings));
                 ma.End = dEtime;
-                // The ToString calls throw if sComments or sTimeCode is null, and the whole load
-                // then falls into the catch below.
-                ma.Detail = item.sComments.ToString();
+                // A shift may come without a comment; the ToString call throws if sTimeCode is
+                // null, and the whole load then falls into the catch below.
+                ma.Detail = item.sComments?.ToString();
                 ma.Subject = item.sTimeCode.ToString();
                 // A server colour must be a hex string that Color.FromArgb accepts; without one,
                 // the page's header blue is used.
@@ -331,6 +333,7 @@ public partial class Schedule : ContentPage
                 else
                 {
                     string err = response.Content;
+                    DisplayAlert("LayoutForm Error", "Server Error. Status: " + response.StatusCode.ToString() + "-" + response.StatusDescription, "OK");
                 }
             }
             else if (Convert.ToBoolean(SMServices.SMOFFLINEMODEENABLED))
@@ -368,10 +371,8 @@ public partial class Schedule : ContentPage
                                     TimeSpan tiStart = TimeSpan.Parse(formitem.value);
                                     DateTime today = DateTime.Today;
                                     today += tiStart;
-                                    TimeOnly startTime = new TimeOnly(8, 0, 0);
+                                    TimeOnly startTime = TimeOnly.FromTimeSpan(tiStart);
 
-                                    // The scroll target is always 08:00, whatever WorkDayStartTime
-                                    // says.
                                     myCalendar.ScrollIntoView(startTime);
                                 }
 

@@ -18,5 +18,18 @@ namespace SelteDex.Tests
             Do($"date myCalendar {monday.AddDays(5):yyyy-MM-dd}", "row myCalendar 6 tap");
             Assert.Equal(monday.AddDays(5).ToLongDateString() + ": OT", LastAlert);
         }
+
+        [Fact]
+        public void AShiftWithoutACommentShowsAndAServerErrorIsToldWithoutTheOldShifts()
+        {
+            Store.Schedule[0].sComments = null;
+            SignIn();
+            Assert.Contains("myCalendar RadScheduler: 6 appointments", Do("tap Schedule"));
+            Do("back");
+            BreakServer();
+            string screen = Do("tap Schedule");
+            Assert.Equal("LoadSchedule: Server Error. Status: NotFound-Not Found", LastAlert);
+            Assert.DoesNotContain("REG", screen);
+        }
     }
 }
