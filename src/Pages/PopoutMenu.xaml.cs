@@ -330,8 +330,7 @@ public partial class PopoutMenu : ContentPage
 
                 request.AddUrlSegment("session", Global.Instance.iSessionID.ToString());
                 request.AddUrlSegment("user", Global.Instance.iUserID.ToString());
-                // Blocks inside an async handler, so the UI thread waits for the response.
-                var response = _swmClient.ExecuteAsync(request).GetAwaiter().GetResult();
+                var response = await _swmClient.ExecuteAsync(request);
                 IsBusy = false;
                 if (!response.IsSuccessful)
                 {

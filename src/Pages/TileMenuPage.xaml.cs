@@ -333,8 +333,8 @@ namespace SelteDex.Pages
 
         /// <summary>
         /// Tiles are matched to MenuItems by their title text. This means two layout entries with
-        /// the same heading make SingleOrDefault throw. A title that matches nothing gives null,
-        /// and the next access then throws; both cases end up in the catch.
+        /// the same heading make SingleOrDefault throw, which ends up in the catch. A title that
+        /// matches nothing gives null, and nothing is opened.
         /// </summary>
         private async void tilebutton_Clicked(object sender, EventArgs e)
         {
@@ -345,11 +345,11 @@ namespace SelteDex.Pages
                 if (button.Text != null)
                 {
                     // The constructor's hidden button reaches here with a page's text even when
-                    // that tile is hidden. If the tile is hidden, no item matches, so the lookup
-                    // fails and an error alert is shown instead of the default page.
+                    // that tile is hidden. If the tile is hidden, no item matches, so no page is
+                    // opened and the menu stays on screen.
                     MenuDataModel tagname = MenuItems.SingleOrDefault(v => v.Title == button.Text);
 
-                    if (tagname.TargetType.Name != null)
+                    if (tagname?.TargetType.Name != null)
                     {
                         switch (tagname.TargetType.Name)
                         {
@@ -374,7 +374,7 @@ namespace SelteDex.Pages
                     }
                     else
                     {
-                        if (tagname.Title == "Logout")
+                        if (tagname?.Title == "Logout")
                         {
                             OnLogoutClicked();
                         }
@@ -419,8 +419,7 @@ namespace SelteDex.Pages
                     request.AddUrlSegment("session", Global.Instance.iSessionID.ToString());
                     request.AddUrlSegment("user", Global.Instance.iUserID.ToString());
 
-                    // Blocks until the server replies, like the layout request.
-                    var response = _swmClient.ExecuteAsync(request).GetAwaiter().GetResult();
+                    var response = await _swmClient.ExecuteAsync(request);
                     IsBusy = false;
                     if (!response.IsSuccessful)
                     {
