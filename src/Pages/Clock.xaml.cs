@@ -214,7 +214,7 @@ public partial class Clock : ContentPage
                     var request = new RestRequest(SMServices.SMURL + (bIn ? "/clockin" : "/clockout"), Method.Post);
                     request.RequestFormat = DataFormat.Json;
                     request.AddJsonBody(punch);
-                    RestResponse response = _swmClient.ExecuteAsync(request).GetAwaiter().GetResult();
+                    RestResponse response = await _swmClient.ExecuteAsync(request);
                     if (response.IsSuccessful)
                     {
                         var jsonResult = JObject.Parse(response.Content);

@@ -117,5 +117,15 @@ namespace SelteDex.Tests
             Assert.True(Assert.Single(Store.Punches).In);
             Assert.Equal(1, QueuedPunches);
         }
+
+        [Fact]
+        public void ClockKeepsThePhoneAnsweringWhileTheServerIsSlow()
+        {
+            OpenClock();
+            AssertNoFreeze("tap btnClock");
+            Assert.Equal("Clock Error: No Reponse from Server, please check your network connection and try again.", LastAlert);
+            Assert.Contains("[Clock In]", Do("show"));
+            Assert.Empty(Store.Punches);
+        }
     }
 }
