@@ -121,13 +121,17 @@ namespace SelteDex.Pages
                     var request = new RestRequest(SMServices.SMURL + "/getuserentries/{user}");
                     request.RequestFormat = DataFormat.Json;
                     request.AddUrlSegment("user", iUserID);
-                    // The request is awaited synchronously inside an async method, so the calling
-                    // thread is held for up to the 30 second timeout set in the constructor.
-                    var response = _swmClient.ExecuteAsync(request).GetAwaiter().GetResult();
+                    // The request is awaited, so the UI thread stays free while the server is slow.
+                    var response = await _swmClient.ExecuteAsync(request);
                     if (response.IsSuccessful)
                     {
                         var Res = JsonConvert.DeserializeObject<EntryList>(response.Content);
                         pllEntries = JsonConvert.DeserializeObject<List<TimeEntryRow>>(Res.getuserentriesResult);
+                    }
+                    else
+                    {
+                        pllEntries = null;
+                        await DisplayAlert("Sonic Mobile", "Server Error. Status: " + response.StatusCode + "-" + response.StatusDescription, "OK");
                     }
 
 
@@ -141,12 +145,13 @@ namespace SelteDex.Pages
                     else
                     {
                         this.IsBusy = false;
+                        pllEntries = null;
                         await DisplayAlert("Sonic Mobile", "No Reponse from Server, please check your network connection and try again.", "OK");
                     }
                 }
                 currentEntries = new List<TimeEntry>();
-                // pllEntries is static and is only reassigned on a successful fetch or an offline
-                // read, so after a failed request the list from the previous load is shown again.
+                // pllEntries is static; a failed fetch or a load with no source clears it, so the
+                // list from a previous load is not shown again.
                 if (pllEntries != null && pllEntries.Count > 0)
                 {
                     TimeEntry entry = new TimeEntry();
@@ -221,7 +226,7 @@ namespace SelteDex.Pages
             bLoading = false;
             refreshView.IsRefreshing = false;
         }
-        static void DeleteEntry(TimeEntry teEntry)
+        static async Task DeleteEntry(TimeEntry teEntry)
         {
             ReturnIDError id = new ReturnIDError();
             try
@@ -240,7 +245,7 @@ namespace SelteDex.Pages
                         request.RequestFormat = DataFormat.Json;
                         request.AddUrlSegment("id", teEntry.eID.ToString());
                         request.AddUrlSegment("session", Global.Instance.iSessionID.ToString());
-                        var response = client.ExecuteAsync(request).GetAwaiter().GetResult();
+                        var response = await client.ExecuteAsync(request);
                         if (response.IsSuccessful)
                         {
                             JObject json = JObject.Parse(response.Content);
@@ -312,7 +317,7 @@ namespace SelteDex.Pages
             }
         }
 
-        void OnItemSwipeCompleted(object sender, ItemSwipeCompletedEventArgs e)
+        async void OnItemSwipeCompleted(object sender, ItemSwipeCompletedEventArgs e)
         {
             RadListView lstRadLstVw = sender as RadListView;
             try
@@ -330,9 +335,9 @@ namespace SelteDex.Pages
                     }
                     else if (e.Offset <= -70.0)
                     {
-                        // DeleteEntry runs to completion synchronously, so the reload below sees
-                        // the entry already removed.
-                        OnDelete(te, new EventArgs());
+                        // DeleteEntry is awaited, so the reload below sees the entry already
+                        // removed.
+                        await OnDelete(te, new EventArgs());
                         listTimes.ItemsSource = "";
                         LoadEntries();
                     }
@@ -352,13 +357,13 @@ namespace SelteDex.Pages
                 listTimes.SelectedItem = null;
             }
         }
-        void OnDelete(object sender, EventArgs e)
+        async Task OnDelete(object sender, EventArgs e)
         {
             try
             {
                 TimeEntry te = new TimeEntry();
                 te = sender as TimeEntry;
-                DeleteEntry(te);
+                await DeleteEntry(te);
             }
             catch (Exception ex)
             {

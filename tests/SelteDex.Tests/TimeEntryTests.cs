@@ -173,5 +173,21 @@ namespace SelteDex.Tests
             Assert.Equal("Submit Error: Update not available for Clock Entries in Offline Mode.", LastAlert);
             Assert.Equal(4m, Assert.Single(LocalEntries).eHours);
         }
+
+        [Fact]
+        public void TimesheetKeepsThePhoneAnsweringWhileTheServerIsSlow()
+        {
+            SignIn();
+            AssertNoFreeze("tap Timesheet");
+        }
+
+        [Fact]
+        public void DeleteKeepsThePhoneAnsweringWhileTheServerIsSlow()
+        {
+            SignIn();
+            Do("tap Timesheet");
+            AssertNoFreeze("row listTimes 1 swipe -80");
+            Assert.Contains(Store.Entries, e => e.id == 5001);
+        }
     }
 }
