@@ -81,6 +81,8 @@ public partial class TimesheetEntry : ContentPage
                         if (!response.IsSuccessful)
                         {
                             var content = response.Content;
+                            pllOrg2 = suborgs;
+                            DisplayAlert("Sonic Mobile", "Server Error. Status: " + response.StatusCode + "-" + response.StatusDescription, "OK");
                         }
                         else
                         {
@@ -101,8 +103,9 @@ public partial class TimesheetEntry : ContentPage
                     }
                     else
                     {
-                        // When there is neither a network nor offline mode, pllOrg2 is not
-                        // reassigned, so the checks below work on whatever list it already held.
+                        // When there is neither a network nor offline mode, pllOrg2 is emptied, so
+                        // no list of an earlier parent is loaded below.
+                        pllOrg2 = suborgs;
                         DisplayAlert("Sonic Mobile", "No Reponse from Server, please check your network connection and try again.", "OK");
                     }
 
@@ -205,6 +208,8 @@ public partial class TimesheetEntry : ContentPage
                         if (!response.IsSuccessful)
                         {
                             var content = response.Content;
+                            pllOrg3 = suborgs;
+                            DisplayAlert("Sonic Mobile", "Server Error. Status: " + response.StatusCode + "-" + response.StatusDescription, "OK");
                         }
                         else
                         {
@@ -222,6 +227,7 @@ public partial class TimesheetEntry : ContentPage
                     }
                     else
                     {
+                        pllOrg3 = suborgs;
                         DisplayAlert("Sonic Mobile", "No Reponse from Server, please check your network connection and try again.", "OK");
                     }
 
@@ -294,6 +300,11 @@ public partial class TimesheetEntry : ContentPage
                         suborgs = JsonConvert.DeserializeObject<IEnumerable<CodeDetails>>(result.getsuborgsResult).ToList();
                         pllOrg4 = suborgs;
                     }
+                    else
+                    {
+                        pllOrg4 = suborgs;
+                        DisplayAlert("Sonic Mobile", "Server Error. Status: " + response.StatusCode + "-" + response.StatusDescription, "OK");
+                    }
                 }
                 else if (Convert.ToBoolean(SMOFFLINEMODEENABLED))
                 {
@@ -302,6 +313,7 @@ public partial class TimesheetEntry : ContentPage
                 }
                 else
                 {
+                    pllOrg4 = suborgs;
                     DisplayAlert("Sonic Mobile", "No Reponse from Server, please check your network connection and try again.", "OK");
                 }
                 if (pllOrg4.Count > 0)
@@ -419,6 +431,7 @@ public partial class TimesheetEntry : ContentPage
                     if (!response.IsSuccessful)
                     {
                         var content = response.Content;
+                        DisplayAlert("Sonic Mobile", "Server Error. Status: " + response.StatusCode + "-" + response.StatusDescription, "OK");
                     }
                     else
                     {
@@ -529,7 +542,7 @@ public partial class TimesheetEntry : ContentPage
                                     case "Scrap":
                                         lblScrap.Text = details.heading + ":";
                                         lblScrap.IsVisible = details.visible;
-                                    txtScrap.Placeholder = "Enter" + info;
+                                    txtScrap.Placeholder = "Enter " + info;
                                     txtScrap.IsVisible = details.visible;
                                         break;
                                     case "Desc":

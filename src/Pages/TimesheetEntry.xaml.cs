@@ -497,9 +497,8 @@ public partial class TimesheetEntry : ContentPage
 		            var request = new RestRequest(sweEndPoint + "/submittime", Method.Post);
 		            request.RequestFormat = DataFormat.Json;
 		            request.AddJsonBody(eRow);
-		            // This blocks the UI thread until the request completes or the 30-second
-		            // client timeout passes.
-		            RestResponse response = _swmClient.ExecuteAsync(request).GetAwaiter().GetResult();
+		            // The request is awaited, so the UI thread stays free while the server is slow.
+		            RestResponse response = await _swmClient.ExecuteAsync(request);
 		            if (response.IsSuccessful)
 		            {
 		                // The server reply must be a JSON object with "id" and "errorMessage". A

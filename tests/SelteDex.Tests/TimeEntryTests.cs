@@ -189,5 +189,20 @@ namespace SelteDex.Tests
             AssertNoFreeze("row listTimes 1 swipe -80");
             Assert.Contains(Store.Entries, e => e.id == 5001);
         }
+
+        [Fact]
+        public void AFailedOrgLookupIsToldAndLeavesNoStaleList()
+        {
+            SignIn();
+            Do("tap \"Time Entry\"", "pick pickOrg1 HQ");
+            BreakServer();
+            string screen = Do("pick pickOrg2 OPS");
+            Assert.Equal("Sonic Mobile: Server Error. Status: NotFound-Not Found", LastAlert);
+            Assert.Contains("pickOrg3 RadListPicker: (Nothing to pick.) of {} (disabled)", screen);
+            int alerts = Phone.Alerts.Count;
+            screen = Do("pick pickOrg1 PLANT");
+            Assert.Equal((alerts + 1, "Sonic Mobile: Server Error. Status: NotFound-Not Found"), (Phone.Alerts.Count, LastAlert));
+            Assert.Contains("pickOrg2 RadListPicker: (Nothing to pick.) of {} (disabled)", screen);
+        }
     }
 }
