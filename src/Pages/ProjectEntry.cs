@@ -91,6 +91,10 @@ public class ProjectEntry : TimesheetEntry
                                            : JsonConvert.DeserializeObject<ProjectLevelList>(response.Content).getsubprojectlistResult;
                 projects = JsonConvert.DeserializeObject<List<ProjectLevelDetails>>(sList);
             }
+            else
+            {
+                DisplayAlert("Sonic Mobile", "Server Error. Status: " + response.StatusCode + "-" + response.StatusDescription, "OK");
+            }
         }
         else if (Convert.ToBoolean(SMOFFLINEMODEENABLED))
         {

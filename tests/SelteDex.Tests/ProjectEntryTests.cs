@@ -92,5 +92,15 @@ namespace SelteDex.Tests
             string screen = Do("pick pickProject[0] \" \"");
             Assert.Contains("pickProject[1] RadListPicker: (Nothing to pick.) of {} (disabled)", screen);
         }
+
+        [Fact]
+        public void AFailedProjectLookupIsTold()
+        {
+            SignIn();
+            Do("tap \"Project Time\"");
+            BreakServer();
+            Do("pick pickProject[0] P100");
+            Assert.Equal("Sonic Mobile: Server Error. Status: NotFound-Not Found", LastAlert);
+        }
     }
 }
