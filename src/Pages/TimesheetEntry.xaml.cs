@@ -151,9 +151,8 @@ public partial class TimesheetEntry : ContentPage
 
 		    // Setup default data for pickers by code.
 		    LoadPickers("rate");
-		    // Resource and location lists are fetched only when their pickers are visible.
-		    // Otherwise pllResource and pllLocation stay null, and resetting the form after a save
-		    // would index them.
+		    // Resource and location lists are fetched only when their pickers are visible. The
+		    // layout is applied below, so both are still visible here and both lists are loaded.
 		    if (pickResource.IsVisible == true)
 		    {
 		        LoadPickers("resource");
