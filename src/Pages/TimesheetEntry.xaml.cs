@@ -151,9 +151,8 @@ public partial class TimesheetEntry : ContentPage
 
 		    // Setup default data for pickers by code.
 		    LoadPickers("rate");
-		    // Resource and location lists are fetched only when their pickers are visible.
-		    // Otherwise pllResource and pllLocation stay null, and resetting the form after a save
-		    // would index them.
+		    // Resource and location lists are fetched only when their pickers are visible. The
+		    // layout is applied below, so both are still visible here and both lists are loaded.
 		    if (pickResource.IsVisible == true)
 		    {
 		        LoadPickers("resource");
@@ -497,9 +496,8 @@ public partial class TimesheetEntry : ContentPage
 		            var request = new RestRequest(sweEndPoint + "/submittime", Method.Post);
 		            request.RequestFormat = DataFormat.Json;
 		            request.AddJsonBody(eRow);
-		            // This blocks the UI thread until the request completes or the 30-second
-		            // client timeout passes.
-		            RestResponse response = _swmClient.ExecuteAsync(request).GetAwaiter().GetResult();
+		            // The request is awaited, so the UI thread stays free while the server is slow.
+		            RestResponse response = await _swmClient.ExecuteAsync(request);
 		            if (response.IsSuccessful)
 		            {
 		                // The server reply must be a JSON object with "id" and "errorMessage". A
