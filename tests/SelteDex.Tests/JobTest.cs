@@ -80,15 +80,20 @@ namespace SelteDex.Tests
             silent.Start();
             string url = Phone.Ui(() => SelteDex.Utilities.SMServices.SMURL);
             Phone.Ui(() => SelteDex.Utilities.SMServices.SMURL = "http://" + silent.LocalEndpoint);
-            var free = Task.Run(async () =>
+            // Own threads, not the thread pool, so a busy pool late in the run is not taken for a freeze.
+            bool answered = false;
+            var probe = new Thread(() =>
             {
-                await Task.Delay(2500);
-                bool answered = Task.Run(() => Phone.Ui(() => 0)).Wait(1000);
+                Thread.Sleep(2500);
+                var ui = new Thread(() => Phone.Ui(() => 0)) { IsBackground = true };
+                ui.Start();
+                answered = ui.Join(1000);
                 silent.Stop();
-                return answered;
             });
+            probe.Start();
             Do(commands);
-            Assert.True(free.Result, "the UI thread froze while the app waited on the server");
+            probe.Join();
+            Assert.True(answered, "the UI thread froze while the app waited on the server");
             Phone.Ui(() => SelteDex.Utilities.SMServices.SMURL = url);
         }
 

@@ -104,12 +104,18 @@ namespace SelteDex.Tests
             Assert.Empty(Phone.Ui(() => App.Database.SelectTimeEntryTable()));
         }
 
-        [Fact]
-        public void AQueuedEntryTheServerRefusesStaysQueued()
+        // Signs in offline, saves an entry from 07:00 to the finish, signs out and comes back online.
+        void QueueEntryOffline(string finish)
         {
             GoOffline();
             SignIn();
-            Do("tap \"Time Entry\"", "time tpLocalStart 07:00", "time tpLocalFinish 09:30", "tap Submit", "back", "tap Logout", "online");
+            Do("tap \"Time Entry\"", "time tpLocalStart 07:00", "time tpLocalFinish " + finish, "tap Submit", "back", "tap Logout", "online");
+        }
+
+        [Fact]
+        public void AQueuedEntryTheServerRefusesStaysQueued()
+        {
+            QueueEntryOffline("09:30");
             SignIn();
             // The session ends on the server, so it answers the upload with id 0.
             Store.Sessions.ForEach(s => s.Open = false);
@@ -139,9 +145,7 @@ namespace SelteDex.Tests
         [Fact]
         public void AQueuedEntryStaysQueuedWhenItsUploadFails()
         {
-            GoOffline();
-            SignIn();
-            Do("tap \"Time Entry\"", "time tpLocalStart 07:00", "time tpLocalFinish 09:30", "tap Submit", "back", "tap Logout", "online");
+            QueueEntryOffline("09:30");
             SignIn();
             Do("tap \"Time Entry\"", "time tpLocalStart 10:00", "time tpLocalFinish 11:00");
             BreakServer();
@@ -153,9 +157,7 @@ namespace SelteDex.Tests
         [Fact]
         public void AQueuedEntryWithoutStoredHoursGoesUpWithItsWholeSpan()
         {
-            GoOffline();
-            SignIn();
-            Do("tap \"Time Entry\"", "time tpLocalStart 07:00", "time tpLocalFinish 09:45", "tap Submit", "back", "tap Logout", "online");
+            QueueEntryOffline("09:45");
             // A queued row with zero hours takes them from its start and finish.
             Phone.Ui(() =>
             {
