@@ -621,8 +621,8 @@ namespace SelteDex
 
                                 // A reply without "id" or "errorMessage" throws here, and the
                                 // outer catch ends the whole upload as failed.
-                                var outputID = ((object)responseJson["id"]).ToString();
-                                var outputError = ((object)responseJson["errorMessage"]).ToString();
+                                var outputID = responseJson["id"].ToString();
+                                var outputError = responseJson["errorMessage"].ToString();
 
                                 idError.id = Convert.ToInt64(outputID);
                                 idError.errorMessage = Convert.ToString(outputError);
@@ -682,8 +682,8 @@ namespace SelteDex
                                 var responseContent = response.Content;
                                 var responseJson = JObject.Parse(responseContent);
 
-                                var outputID = ((object)responseJson["id"]).ToString();
-                                var outputError = ((object)responseJson["errorMessage"]).ToString();
+                                var outputID = responseJson["id"].ToString();
+                                var outputError = responseJson["errorMessage"].ToString();
 
                                 idError.id = Convert.ToInt64(outputID);
                                 idError.errorMessage = Convert.ToString(outputError);
@@ -847,8 +847,8 @@ namespace SelteDex
                                 var responseContent = response.Content;
                                 var responseJson = JObject.Parse(responseContent);
 
-                                var outputID = ((object)responseJson["id"]).ToString();
-                                var outputError = ((object)responseJson["errorMessage"]).ToString();
+                                var outputID = responseJson["id"].ToString();
+                                var outputError = responseJson["errorMessage"].ToString();
 
                                 idError.id = Convert.ToInt64(outputID);
                                 idError.errorMessage = Convert.ToString(outputError);

@@ -122,7 +122,7 @@ namespace SelteDex.Pages
                                     "Please check Webservice Address is correct and/or Webservice is online.";
                                 var swexception = new Exception(message, swresponse.ErrorException);
                                 idError.id = 1;
-                                wsErrorMessage = (string)(swexception.InnerException.Message + Environment.NewLine + swexception.Message);
+                                wsErrorMessage = swexception.InnerException.Message + Environment.NewLine + swexception.Message;
                             }
                             else
                             {
