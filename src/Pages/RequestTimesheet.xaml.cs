@@ -157,6 +157,7 @@ public partial class RequestTimesheet : ContentPage
             else
             {
                 this.IsBusy = false;
+                RequestTimesheet.pllEntries = null;
                 await DisplayAlert("Sonic Mobile", "No Reponse from Server, please check your network connection and try again.", "OK");
             }
 
@@ -176,9 +177,9 @@ public partial class RequestTimesheet : ContentPage
                     DateTime dStart = new DateTime();
                     DateTime dFinish = new DateTime();
 
-                    // The parse path is chosen from the connectivity captured before the request,
-                    // not from where the rows actually came from, so rows and format must stay
-                    // paired with currentConn.
+                    // The parse path is chosen from the connectivity captured before the request;
+                    // every branch above fills or clears pllEntries, so the rows always match
+                    // currentConn.
                     if (currentConn == NetworkAccess.Internet)
                     {
                         // The server sends each date as a JSON string literal in Microsoft format

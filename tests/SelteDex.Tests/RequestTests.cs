@@ -164,9 +164,11 @@ namespace SelteDex.Tests
         [Fact]
         public void OfflineTheRequestsPageAddsTheRequestOfflineTab()
         {
-            SignIn();
+            OpenRequests();
+            Do("tab Timesheet", "back");
             string screen = Do("offline", "tap Requests");
             Assert.Contains("ALERT Sonic Mobile: No Reponse from Server, please check your network connection and try again.", screen);
+            Assert.DoesNotContain(Phone.Alerts, a => a.Title == "LoadEntries");
             Assert.Contains("tabs: *Requests* | Pending | Accruals | Timesheet | Request Offline", screen);
             Assert.Contains("Label: Request not available while offline.", Do("tab \"Request Offline\""));
         }
